@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+using static FeedBack.Tests.Graph;
+
+namespace FeedBack.Tests
+{
+    public class FeedProcessorTests
+    {
+        [Fact]
+        public void ProcessBacksUpHomeThenFeedPageByPage()
+        {
+            var fb = new Graph().Node("me", "100000000000001")
+                .Connection("me/home", Status("2_1", "Bob", "home one"),
+                    Post("2_2", "Bob", "status", ",\"message\":\"at the cafe\",\"place\":{\"name\":\"Cafe\"},\"story_tags\":{\"0\":[{\"name\":\"Carol\"}]}"))
+                .Connection("me/feed", Status("1_1", "Ann", "feed one"), Status("1_2", "Ann", "feed two"))
+                .Client();
+            Configuration.Limit = 1;
+            var processor = new FeedProcessor(fb, DateTime.MinValue);
+            var processed = new List<object>();
+            processor.StoryProcessed += (sender, e) => processed.Add(e.Story["id"]);
+            var completed = 0;
+            processor.Completed += (sender, e) => completed++;
+
+            processor.Process();
+
+            Assert.Equal(new object[] { "2_1", "2_2", "1_1", "1_2" }, processed);
+            Assert.Equal(1, completed);
+            Assert.Equal("All feed entries processed", processor.CompleteStatus);
+            Assert.Equal(new[] { "me_feed.000.json", "me_feed.001.json", "me_feed.002.json", "me_home.000.json", "me_home.001.json", "me_home.002.json" }, SavedPages());
+            Assert.Equal("home one", File.ReadAllText(Path.Combine(StoryFolder("Bob"), "home one.txt")));
+            Assert.Equal("Cafe\r\n\r\nat the cafe", File.ReadAllText(Path.Combine(StoryFolder("Carol"), "at the cafe.txt")));
+            Assert.Contains("\"backup\":\"feed two.txt\"", File.ReadAllText(Path.Combine(StoryFolder("Ann"), "feed two.json")));
+        }
+
+        [Fact]
+        public void ProcessUsersSkipsBlankIdsAndMalformedAddresses()
+        {
+            var fb = new Graph().Node("100000000000002", "100000000000002").Node("100000000000003", "100000000000003")
+                .Connection("100000000000002/feed", Status("2_1", "Bob", "by id"))
+                .Connection("100000000000003/feed", Status("3_1", "Page", "by page address"))
+                .Client();
+            var processor = new FeedProcessor(fb, DateTime.MinValue);
+
+            processor.ProcessUsers(new[] { "100000000000002", " ", "https://www.facebook.com/", "https://www.facebook.com/pages/Page/100000000000003?ref=ts" });
+
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "by id.json")));
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Page"), "by page address.json")));
+            Assert.Equal(new[] { "100000000000002_feed.000.json", "100000000000002_feed.001.json", "100000000000003_feed.000.json", "100000000000003_feed.001.json" }, SavedPages());
+        }
+    }
+}
