@@ -27,6 +27,13 @@ namespace FeedBack
         {
             this.fb = fb;
             this.threshold = threshold;
+            // Progress is handed on once, to whichever handlers the caller has at the time, so
+            // calling several Process methods on one instance delivers each update once.
+            storyProcessor.VideoInProgressUpdated += (sender, e) =>
+            {
+                if (VideoInProgressUpdated != null)
+                    VideoInProgressUpdated(sender, e);
+            };
         }
         public void Process()
         {
@@ -81,11 +88,6 @@ namespace FeedBack
 
         private void ProcessFeed(IStoryParser parser)
         {
-            // Subscribes again on each call, so calling several Process methods on one instance
-            // delivers each progress update more than once.
-            if (VideoInProgressUpdated != null)
-                storyProcessor.VideoInProgressUpdated += VideoInProgressUpdated;
-
             // Clears leftover files first, so downloads interrupted by an earlier run don't block
             // new ones of the same name.
             PrepareWorkingFolder();

@@ -78,6 +78,11 @@ namespace FeedBack
                         }
                     }
 
+                if (!target.Keys.Contains("paging"))
+                {
+                    done = true;
+                    break;
+                }
                     var pagenav = target["paging"] as JsonObject;
 
                     var nexturi = new Uri(pagenav["next"].ToString());
@@ -112,11 +117,6 @@ namespace FeedBack
                     }
                     File.WriteAllText(Path.Combine(savePath, string.Format("{1}.{0:000}.json", i++, initPath.Replace("/", "_").RemoveIllegalPathCharacters())), target.ToString());
                     entries = target["data"] as JsonArray;
-                if (!target.Keys.Contains("paging"))
-                {
-                    done = true;
-                    break;
-                }
             }
         }
 

@@ -49,5 +49,69 @@ namespace FeedBack.Tests
             Assert.True(File.Exists(Path.Combine(StoryFolder("Page"), "by page address.json")));
             Assert.Equal(new[] { "100000000000002_feed.000.json", "100000000000002_feed.001.json", "100000000000003_feed.000.json", "100000000000003_feed.001.json" }, SavedPages());
         }
+   
+        [Fact]
+        public void ProcessPathNumbersPagesFromTheGivenOne()
+        {
+            var fb = new Graph().Node("100000000000002", "100000000000002")
+                .Connection("100000000000002/feed", Status("2_1", "Bob", "first"), Status("2_2", "Bob", "second"))
+                .Client();
+            Configuration.Limit = 1;
+
+            new FeedProcessor(fb, DateTime.MinValue).Process("100000000000002/feed", 7);
+
+            Assert.Equal(new[] { "100000000000002_feed.007.json", "100000000000002_feed.008.json", "100000000000002_feed.009.json" }, SavedPages());
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "first.txt")));
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "second.txt")));
+        }
+
+        [Fact]
+        public void ProcessCompletesAnEmptyFeed()
+        {
+            var fb = new Graph().Node("100000000000002", "100000000000002").Connection("100000000000002/feed").Client();
+            var processor = new FeedProcessor(fb, DateTime.MinValue);
+
+            processor.Process("100000000000002/feed", 0);
+
+            Assert.Equal("All feed entries processed", processor.CompleteStatus);
+            Assert.Equal(new[] { "100000000000002_feed.000.json" }, SavedPages());
+        }
+
+        [Fact]
+        public void ProcessDeliversEachProgressUpdateOnce()
+        {
+            var fb = new Graph().Node("me", "100000000000001")
+                .Connection("me/home", Status("2_1", "Bob", "home"))
+                .Connection("me/feed", Status("1_1", "Ann", "feed"))
+                .Client();
+            var processor = new FeedProcessor(fb, DateTime.MinValue);
+            var counts = new List<int>();
+            processor.VideoInProgressUpdated += (sender, e) => counts.Add(e.Count);
+
+            processor.Process();
+
+            Assert.Equal(new[] { 1, 0, 1, 0 }, counts);
+        }
+
+        [Fact]
+        public void ProcessFileFeedReadsWholeFilesAndRecoversCutOffOnes()
+        {
+            var fb = new Graph().Client();
+            var whole = Path.GetTempFileName();
+            File.WriteAllText(whole, "{\"data\":[" + Status("3_1", "Carol", "whole one") + "," + Status("3_2", "Carol", "whole two") + "]}");
+            var cutPost = Post("4_2", "Dan", "status", ",\"message\":\"cut post\",\"status_type\":\"mobile_status_update\"");
+            var cut = Path.GetTempFileName();
+            File.WriteAllText(cut, "{\"data\":[" + Status("4_1", "Dan", "before the cut") + "," + cutPost.Substring(0, cutPost.IndexOf("mobile")));
+            var processor = new FeedProcessor(fb, DateTime.MinValue);
+            var processed = new List<object>();
+            processor.StoryProcessed += (sender, e) => processed.Add(e.Story["id"]);
+
+            processor.ProcessFileFeed(new[] { whole, cut });
+
+            Assert.Equal(new object[] { "3_1", "3_2", "4_1", "4_2" }, processed);
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Carol"), "whole two.json")));
+            Assert.True(File.Exists(Path.Combine(StoryFolder("Dan"), "before the cut.json")));
+            Assert.Equal("cut post", File.ReadAllText(Path.Combine(StoryFolder("Dan"), "cut post.txt")));
+        }
     }
 }
