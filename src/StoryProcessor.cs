@@ -195,7 +195,7 @@ namespace FeedBack
         {
             var result = 0;
 
-            int.TryParse(value as string, out result);
+            int.TryParse(Convert.ToString(value), out result);
 
             return result;
         }

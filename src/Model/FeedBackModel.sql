@@ -1,0 +1,21 @@
+CREATE TABLE Stories (
+    Id integer PRIMARY KEY AUTOINCREMENT NOT NULL,
+    Type nvarchar,
+    StatusType nvarchar,
+    LikeCount int NOT NULL,
+    SharedCount int NOT NULL,
+    CommentCount int NOT NULL,
+    Message nvarchar,
+    Description nvarchar,
+    StoryText nvarchar,
+    CreatedTime datetime NOT NULL,
+    UpdatedTime datetime NOT NULL,
+    Author nvarchar,
+    Link nvarchar,
+    Source nvarchar,
+    Picture nvarchar,
+    Thumbnail nvarchar,
+    StoryId nvarchar,
+    ObjectId nvarchar,
+    Caption nvarchar
+);
