@@ -22,10 +22,9 @@ namespace FeedBack
             var web = new WebDownload();
             web.DownloadFileCompleted += (a, b) =>
             {
-                // Success is always reported as true, even when the download was cancelled or
-                // failed.
+                // Success is reported only when the download neither failed nor was cancelled.
                 if (Completed != null)
-                    Completed(this, new StoryDownloadedEventArgs() { Filename = path, Story = story, Success = true });
+                    Completed(this, new StoryDownloadedEventArgs() { Filename = path, Story = story, Success = b.Error == null && !b.Cancelled });
 
             };
 
