@@ -13,8 +13,6 @@ namespace YoutubeExtractor
 {
     public enum VideoType
     {
-        Mobile,
-        Flash,
         Mp4,
         WebM,
         Unknown
@@ -30,17 +28,7 @@ namespace YoutubeExtractor
 
         public string VideoExtension
         {
-            get
-            {
-                switch (VideoType)
-                {
-                    case VideoType.Mp4: return ".mp4";
-                    case VideoType.Mobile: return ".3gp";
-                    case VideoType.Flash: return ".flv";
-                    case VideoType.WebM: return ".webm";
-                    default: return null;
-                }
-            }
+            get { return "." + VideoType.ToString().ToLowerInvariant(); }
         }
     }
 
