@@ -28,12 +28,14 @@ namespace FeedBack
 
             };
 
-            // Blocks the calling thread until a file of the same name is gone, with no upper bound
-            // on the wait.
+            // Waits up to about 50 seconds for a file of the same name to be moved out, since a
+            // failed download leaves its file behind, then downloads over it: i runs 0 to 4
+            // before the break.
+            var i = 0;
             while (File.Exists(path))
             {
                 Thread.Sleep(10 * 1000);
-
+                if (i++ > 3) break;
             }
 
             web.DownloadFileAsync(story.Source, path);

@@ -187,7 +187,10 @@ namespace FeedBack
                         escape = false;
                 }
                 // With two braces still open, fill is "}}", so a cut-off post becomes a closed
-                // object made of every field before its last comma.
+                // object made of every field before its last comma. Without a comma after
+                // created_time there is nothing to recover.
+                if (comma_index_2 == 0)
+                    return -1;
                 char[] fill = new char[lbrace_count];
                 for (i = 0; i < fill.Length; ++i)
                     fill[i] = '}';

@@ -1,5 +1,6 @@
 using Facebook;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -30,11 +31,11 @@ namespace FeedBack
         /// </summary>
         int i;
 
-        bool done = false;
+        volatile bool done = false;
 
         bool started = false;
 
-        Queue<JsonArray> queue = new Queue<JsonArray>();
+        ConcurrentQueue<JsonArray> queue = new ConcurrentQueue<JsonArray>();
 
         public NetworkStoryParser(FacebookClient fb, string initPath, DateTime threshold, int i)
         {
@@ -78,7 +79,7 @@ namespace FeedBack
                         }
                     }
 
-                if (!target.Keys.Contains("paging"))
+                if (!target.Keys.Contains("paging") || !(target["paging"] as JsonObject).Keys.Contains("next"))
                 {
                     done = true;
                     break;
@@ -90,16 +91,22 @@ namespace FeedBack
                     // Keeps the path taken from the next link from its first slash at or after
                     // index 10, and puts basePath in front of it.
                     next = basePath + next.Substring(next.IndexOf("/", 10));
-                    // Makes up to ten tries. Each API error waits 60 seconds before the next try;
-                    // any other error ends the download.
+                    // Makes up to ten tries. Each API error but the tenth waits 60 seconds before
+                    // the next try; the tenth, like any other error, ends the download.
                     for (int k = 0; k < 10; k++)
                     {
                         try
                         {
                             target = fb.Get(next) as JsonObject;
                         }
-                        catch (FacebookApiException)
+                        catch (FacebookApiException ex)
                         {
+                            if (k == 9)
+                            {
+                                CompleteStatus = ex.Message;
+                                done = true;
+                                return;
+                            }
                             for (int j = 0; j < 60; ++j)
                             {
                                 Thread.Sleep(1000);
@@ -141,7 +148,7 @@ namespace FeedBack
             {
                 if (queue.Any())
                 {
-                    var entries = queue.Dequeue();
+                    queue.TryDequeue(out JsonArray entries);
                     foreach (JsonObject x in entries)
                     {
                         if (DateTime.Parse(x["updated_time"] as string) < threshold)

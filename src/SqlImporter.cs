@@ -14,7 +14,7 @@ namespace FeedBack
         /// </summary>
         public void Import(IEnumerable<JsonObject> stories)
         {
-            FeedBackEntities context = new FeedBackEntities();
+            using FeedBackEntities context = new FeedBackEntities();
             const int saveInterval = 100;
 
             int i = 0;

@@ -203,8 +203,10 @@ namespace FeedBack
         public static DateTime ToDateTime(this object value)
         {
             var result = DateTime.Now;
+            DateTime parsed;
 
-            DateTime.TryParse(value as string, out result);
+            if (DateTime.TryParse(value as string, out parsed))
+                result = parsed;
 
             return result;
         }

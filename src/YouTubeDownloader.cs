@@ -27,14 +27,19 @@ namespace FeedBack
 
         private void DownloadVideo(IEnumerable<VideoInfo> videoInfos, Story story)
         {
-            // This takes MP4 streams of at most 720 lines, highest first. First throws if none
-            // match.
+            // This takes MP4 streams of at most 720 lines, highest first. If none match, the
+            // failure is reported through Completed.
             IOrderedEnumerable<VideoInfo> videos = from info in videoInfos
                            where info.VideoType == VideoType.Mp4 && info.Resolution <= 720
                            orderby info.Resolution descending
                            select info;
 
-            VideoInfo video = videos.First();
+            VideoInfo video = videos.FirstOrDefault();
+            if (video == null)
+            {
+                OnComplete(story, false);
+                return;
+            }
             if (video.RequiresDecryption)
             {
                 DownloadUrlResolver.DecryptDownloadUrl(video);
@@ -80,7 +85,14 @@ namespace FeedBack
             // Subscribe before Execute so the finish event is not missed.
             videoDownloader.DownloadFinished += (a, b) => OnComplete(story, true);
 
-            videoDownloader.Execute();
+            try
+            {
+                videoDownloader.Execute();
+            }
+            catch
+            {
+                OnComplete(story, false);
+            }
         }
 
         private void OnComplete(Story story, bool success)
@@ -111,7 +123,8 @@ namespace FeedBack
             YoutubeExtractor.VideoInfo video = (from info in videoInfos
                                                 orderby info.Resolution descending
                                                 where info.VideoType == YoutubeExtractor.VideoType.Mp4
-                                                select info).First();
+                                                select info).FirstOrDefault();
+            if (video == null) return null;
             if (video.RequiresDecryption)
             {
                 YoutubeExtractor.DownloadUrlResolver.DecryptDownloadUrl(video);

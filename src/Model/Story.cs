@@ -168,8 +168,9 @@ namespace FeedBack.Model
             Message = json.Get<string>("message");
             ObjectId = json.Get<string>("object_id");
             Picture = json.Get<string>("picture");
-            // Read from "shares", unlike the "_count" keys used for likes and comments.
-            SharedCount = json["shares"].ToInt();
+            // Read from the count inside "shares", unlike the "_count" keys used for likes and
+            // comments.
+            SharedCount = json.Get("shares").Get<object>("count").ToInt();
             Source = json.Get<string>("source");
             StatusType = json.Get<string>("status_type");
             // The API's "id" is kept as a string here, separate from the int Id.

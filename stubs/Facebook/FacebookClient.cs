@@ -50,15 +50,21 @@ namespace Facebook
             var data = new JsonArray();
             data.AddRange(all.Skip(offset).Take(limit));
             page["data"] = data;
-            if (data.Count > 0)
-            {
-                page["paging"] = new JsonObject
-                {
-                    ["next"] = string.Format("https://graph.facebook.com/v2.0/{0}/{1}?limit={2}&offset={3}",
-                        Node(nodes[0])["id"], nodes[1], limit, offset + limit)
-                };
-            }
+            // As on Graph, the first page has no previous link and the last no next link.
+            var paging = new JsonObject();
+            if (offset > 0)
+                paging["previous"] = PageLink(nodes, limit, Math.Max(0, offset - limit));
+            if (offset + limit < all.Count)
+                paging["next"] = PageLink(nodes, limit, offset + limit);
+            if (paging.Count > 0)
+                page["paging"] = paging;
             return page;
+        }
+
+        string PageLink(string[] nodes, int limit, int offset)
+        {
+            return string.Format("https://graph.facebook.com/v2.0/{0}/{1}?limit={2}&offset={3}",
+                Node(nodes[0])["id"], nodes[1], limit, offset);
         }
 
         JsonObject Node(string id)

@@ -28,7 +28,7 @@ namespace FeedBack.Tests
             Assert.Equal(new object[] { "2_1", "2_2", "1_1", "1_2" }, processed);
             Assert.Equal(1, completed);
             Assert.Equal("All feed entries processed", processor.CompleteStatus);
-            Assert.Equal(new[] { "me_feed.000.json", "me_feed.001.json", "me_feed.002.json", "me_home.000.json", "me_home.001.json", "me_home.002.json" }, SavedPages());
+            Assert.Equal(new[] { "me_feed.000.json", "me_feed.001.json", "me_home.000.json", "me_home.001.json" }, SavedPages());
             Assert.Equal("home one", File.ReadAllText(Path.Combine(StoryFolder("Bob"), "home one.txt")));
             Assert.Equal("Cafe\r\n\r\nat the cafe", File.ReadAllText(Path.Combine(StoryFolder("Carol"), "at the cafe.txt")));
             Assert.Contains("\"backup\":\"feed two.txt\"", File.ReadAllText(Path.Combine(StoryFolder("Ann"), "feed two.json")));
@@ -47,7 +47,7 @@ namespace FeedBack.Tests
 
             Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "by id.json")));
             Assert.True(File.Exists(Path.Combine(StoryFolder("Page"), "by page address.json")));
-            Assert.Equal(new[] { "100000000000002_feed.000.json", "100000000000002_feed.001.json", "100000000000003_feed.000.json", "100000000000003_feed.001.json" }, SavedPages());
+            Assert.Equal(new[] { "100000000000002_feed.000.json", "100000000000003_feed.000.json" }, SavedPages());
         }
    
         [Fact]
@@ -60,7 +60,7 @@ namespace FeedBack.Tests
 
             new FeedProcessor(fb, DateTime.MinValue).Process("100000000000002/feed", 7);
 
-            Assert.Equal(new[] { "100000000000002_feed.007.json", "100000000000002_feed.008.json", "100000000000002_feed.009.json" }, SavedPages());
+            Assert.Equal(new[] { "100000000000002_feed.007.json", "100000000000002_feed.008.json" }, SavedPages());
             Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "first.txt")));
             Assert.True(File.Exists(Path.Combine(StoryFolder("Bob"), "second.txt")));
         }
@@ -102,13 +102,16 @@ namespace FeedBack.Tests
             var cutPost = Post("4_2", "Dan", "status", ",\"message\":\"cut post\",\"status_type\":\"mobile_status_update\"");
             var cut = Path.GetTempFileName();
             File.WriteAllText(cut, "{\"data\":[" + Status("4_1", "Dan", "before the cut") + "," + cutPost.Substring(0, cutPost.IndexOf("mobile")));
+            var early = Status("5_2", "Eve", "cut after its time");
+            var cutEarly = Path.GetTempFileName();
+            File.WriteAllText(cutEarly, "{\"data\":[" + Status("5_1", "Eve", "before an early cut") + "," + early.Substring(0, early.IndexOf(",\"updated_time\"")));
             var processor = new FeedProcessor(fb, DateTime.MinValue);
             var processed = new List<object>();
             processor.StoryProcessed += (sender, e) => processed.Add(e.Story["id"]);
 
-            processor.ProcessFileFeed(new[] { whole, cut });
+            processor.ProcessFileFeed(new[] { whole, cut, cutEarly });
 
-            Assert.Equal(new object[] { "3_1", "3_2", "4_1", "4_2" }, processed);
+            Assert.Equal(new object[] { "3_1", "3_2", "4_1", "4_2", "5_1" }, processed);
             Assert.True(File.Exists(Path.Combine(StoryFolder("Carol"), "whole two.json")));
             Assert.True(File.Exists(Path.Combine(StoryFolder("Dan"), "before the cut.json")));
             Assert.Equal("cut post", File.ReadAllText(Path.Combine(StoryFolder("Dan"), "cut post.txt")));

@@ -33,7 +33,7 @@ namespace FeedBack.Tests
             var stories = new[]
             {
                 (JsonObject)fb.DeserializeJson(Status("1_1", "Ann", "first"), null),
-                (JsonObject)fb.DeserializeJson(Post("1_2", "Bob", "link", ",\"link\":\"http://127.0.0.1/page\""), null)
+                (JsonObject)fb.DeserializeJson(Post("1_2", "Bob", "link", ",\"link\":\"http://127.0.0.1/page\",\"shares\":{\"count\":5}"), null)
             };
 
             new SqlImporter().Import(stories);
@@ -43,6 +43,7 @@ namespace FeedBack.Tests
             Assert.Equal(new[] { "Ann", "first", "status" }, new[] { rows[0].Author, rows[0].Message, rows[0].Type });
             Assert.Equal(new[] { "1_2", "Bob", "http://127.0.0.1/page" }, new[] { rows[1].StoryId, rows[1].Author, rows[1].Link });
             Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc).ToLocalTime(), rows[0].CreatedTime);
+            Assert.Equal(new[] { 0, 5 }, new[] { rows[0].SharedCount, rows[1].SharedCount });
             Assert.NotEqual(rows[0].Id, rows[1].Id);
         }
 
