@@ -79,7 +79,7 @@ namespace FeedBack
                         }
                     }
 
-                if (!target.Keys.Contains("paging") || !(target["paging"] as JsonObject).Keys.Contains("next"))
+                if (target.Get("paging").Get<object>("next") == null)
                 {
                     done = true;
                     break;
