@@ -24,7 +24,7 @@ namespace FeedBack
 
             // The boxed value is cast straight to T, so a value of a different type throws rather
             // than returning default.
-            return (T)(object)target[key];
+            return (T)target[key];
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace FeedBack
                 // limit(1) with summary(true) keeps the response small and still returns the
                 // totals.
                 var detail = fb.Get(string.Format("{0}?fields=comments.limit(1).summary(true),likes.limit(1).summary(true)", json["id"])) as JsonObject;
-                json["like_count"] = JsonExtensions.Get<int>(JsonExtensions.Get(JsonExtensions.Get(detail, "likes"), "summary"), "total_count");
-                json["comment_count"] = JsonExtensions.Get<int>(JsonExtensions.Get(JsonExtensions.Get(detail, "comments"), "summary"), "total_count");
+                json["like_count"] = detail.Get("likes").Get("summary").Get<int>("total_count");
+                json["comment_count"] = detail.Get("comments").Get("summary").Get<int>("total_count");
 
                 yield return json;
             }

@@ -159,7 +159,7 @@ namespace FeedBack
             else
                 query = Path.GetFileNameWithoutExtension(query) + hash + ext;
 
-            return PathExtensions.RemoveIllegalPathCharacters(query);
+            return query.RemoveIllegalPathCharacters();
         }
     }
 }

@@ -166,16 +166,16 @@ namespace FeedBack
                 return Path.Combine(Configuration.BackupFolder, createTime.ToString("yyyyMMdd"), uri.DnsSafeHost);
             }
 
-            var fromName = JsonExtensions.Get(story.Json, "from")["name"].ToString();
+            var fromName = story.Json.Get("from")["name"].ToString();
 
-            var storyTags = JsonExtensions.Get(story.Json, "story_tags");
+            var storyTags = story.Json.Get("story_tags");
             string storeTag = null;
             if (storyTags != null)
             {
                 var firstKey = storyTags.Keys.First();
                 if (storyTags.Keys.Count > 1)
                     firstKey = storyTags.Keys.First(o => o != "0");
-                storeTag = ((JsonObject)storyTags.GetArray(firstKey).First())["name"].ToString();
+                storeTag = storyTags.GetArray(firstKey).First()["name"].ToString();
             }
             else
             {
