@@ -12,7 +12,7 @@ namespace FeedBack
         public void Download(Story story)
         {
             var url = (story.Source ?? story.Link).ToString();
-            System.Collections.Generic.IEnumerable<YoutubeExtractor.VideoInfo> videoInfos = YoutubeExtractor.DownloadUrlResolver.GetDownloadUrls(url, false);
+            var videoInfos = DownloadUrlResolver.GetDownloadUrls(url, false);
 
             // Failure is still reported through Completed, so the caller's in-progress count goes
             // back down.
@@ -116,18 +116,18 @@ namespace FeedBack
         public string CandidateFileName(Story story)
         {
             var url = (story.Source ?? story.Link).ToString();
-            System.Collections.Generic.IEnumerable<YoutubeExtractor.VideoInfo> videoInfos = YoutubeExtractor.DownloadUrlResolver.GetDownloadUrls(url, false);
+            var videoInfos = DownloadUrlResolver.GetDownloadUrls(url, false);
 
             if (videoInfos == null) return null;
 
             YoutubeExtractor.VideoInfo video = (from info in videoInfos
                                                 orderby info.Resolution descending
-                                                where info.VideoType == YoutubeExtractor.VideoType.Mp4
+                                                where info.VideoType == VideoType.Mp4
                                                 select info).FirstOrDefault();
             if (video == null) return null;
             if (video.RequiresDecryption)
             {
-                YoutubeExtractor.DownloadUrlResolver.DecryptDownloadUrl(video);
+                DownloadUrlResolver.DecryptDownloadUrl(video);
             }
 
             return video.Title.RemoveIllegalPathCharacters() + video.VideoExtension;
