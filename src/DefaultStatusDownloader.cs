@@ -21,16 +21,16 @@ namespace FeedBack
 
             // Falls back to the story name when there is no message; line breaks are normalised to
             // CRLF for text files.
-            var inBrackets = (story.Message ?? story.StoryName).Replace("\n", "\r\n");
+            var text = (story.Message ?? story.StoryName).Replace("\n", "\r\n");
 
             var place = story.Json.Get("place");
             if (place != null)
             {
                 // The place name goes first, separated from the text by a blank line.
-                inBrackets = string.Format("{1}\r\n\r\n{0}", inBrackets, place.Get<string>("name"));
+                text = string.Format("{1}\r\n\r\n{0}", text, place.Get<string>("name"));
             }
 
-            File.WriteAllText(file, inBrackets);
+            File.WriteAllText(file, text);
 
             if (Completed != null)
             {

@@ -51,16 +51,16 @@ namespace FeedBack
             ProcessFeed(networkstoryParser);
         }
 
-        public void Process(string initPath, int i)
+        public void Process(string initPath, int pageNumber)
         {
-            var networkstoryParser = CreateNetworkStoryParser(initPath,i);
+            var networkstoryParser = CreateNetworkStoryParser(initPath,pageNumber);
             ProcessFeed(networkstoryParser);
             OnCompleted();
 
  
         }
 
-        NetworkStoryParser CreateNetworkStoryParser(string initPath, int i = 0)
+        NetworkStoryParser CreateNetworkStoryParser(string initPath, int pageNumber = 0)
         {
             // A limit already present in the path is kept; otherwise the configured one is
             // appended with the right separator.
@@ -76,7 +76,7 @@ namespace FeedBack
                 }
             }
 
-            var networkstoryParser = new NetworkStoryParser(fb, initPath, threshold, i);
+            var networkstoryParser = new NetworkStoryParser(fb, initPath, threshold, pageNumber);
             return networkstoryParser;
         }
         public void ProcessFileFeed(IEnumerable<string> files)

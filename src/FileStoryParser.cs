@@ -48,13 +48,13 @@ namespace FeedBack
                     string text = File.ReadAllText(file);
                     int offset = 0;
                     var list = new List<string>();
-                    // RecoverStrory returns -1 when no further post can be found, so the loop ends
+                    // RecoverStory returns -1 when no further post can be found, so the loop ends
                     // only through that value.
                     while (true)
                     {
                         if (offset < 0)
                             break;
-                        offset = RecoverStrory(text, offset, list);
+                        offset = RecoverStory(text, offset, list);
                     }
                     // Fragments that still fail to parse are skipped, so a damaged file yields
                     // only the posts that survive.
@@ -80,14 +80,14 @@ namespace FeedBack
         /// Finds the next post that starts with {"id":" at or after offset, appends its text to
         /// stories and returns where scanning resumes: -1 to stop, s.Length after a cut-off tail.
         /// </summary>
-        static int RecoverStrory(string s, int offset, List<string> stories)
+        static int RecoverStory(string s, int offset, List<string> stories)
         {
             int id_idx;
             int created_time_idx;
             int lbrace_count;
-            bool escape, string_;
+            bool escape, in_string;
             int i;
-            int comma_index_2;
+            int last_comma_idx;
             string story;
 
             id_idx = s.IndexOf("{\"id\":\"", offset);
@@ -101,19 +101,19 @@ namespace FeedBack
 
             lbrace_count = 0;
             escape = false;
-            string_ = false;
+            in_string = false;
             // Counts the braces from offset up to created_time. Only a count of exactly 1 treats
             // this id as the opening of a post object.
             for (i = offset; i < created_time_idx; ++i)
             {
                 if (s[i] == '{')
                 {
-                    if (!string_)
+                    if (!in_string)
                         ++lbrace_count;
                 }
                 else if (s[i] == '}')
                 {
-                    if (!string_)
+                    if (!in_string)
                         --lbrace_count;
                 }
                 else if (s[i] == '\\')
@@ -126,10 +126,10 @@ namespace FeedBack
                 }
                 else if (s[i] == '"')
                 {
-                    if (!string_)
-                        string_ = true;
+                    if (!in_string)
+                        in_string = true;
                     else if (!escape)
-                        string_ = true;
+                        in_string = true;
                 }
                 if (escape)
                     escape = false;
@@ -140,29 +140,29 @@ namespace FeedBack
             if (lbrace_count == 1)
             {
                 escape = false;
-                string_ = false;
-                comma_index_2 = 0;
+                in_string = false;
+                last_comma_idx = 0;
                 story = "";
                 for (i = created_time_idx + 1; i < s.Length; ++i)
                 {
                     if (s[i] == '{')
                     {
-                        if (!string_)
+                        if (!in_string)
                             ++lbrace_count;
                     }
                     else if (s[i] == '}')
                     {
-                        if (!string_)
+                        if (!in_string)
                             --lbrace_count;
                     }
                     else if (s[i] == ',')
                     {
-                        if (!string_)
-                            comma_index_2 = i;
+                        if (!in_string)
+                            last_comma_idx = i;
                     }
                     else if (s[i] == '\\')
                     {
-                        if (string_ && !escape)
+                        if (in_string && !escape)
                         {
                             escape = true;
                             continue;
@@ -170,10 +170,10 @@ namespace FeedBack
                     }
                     else if (s[i] == '"')
                     {
-                        if (!string_)
-                            string_ = true;
+                        if (!in_string)
+                            in_string = true;
                         else if (!escape)
-                            string_ = false;
+                            in_string = false;
                     }
                     // A count of zero means the matching closing brace has been reached, so the
                     // whole object, braces included, is taken.
@@ -189,12 +189,12 @@ namespace FeedBack
                 // With two braces still open, fill is "}}", so a cut-off post becomes a closed
                 // object made of every field before its last comma. Without a comma after
                 // created_time there is nothing to recover.
-                if (comma_index_2 == 0)
+                if (last_comma_idx == 0)
                     return -1;
                 char[] fill = new char[lbrace_count];
                 for (i = 0; i < fill.Length; ++i)
                     fill[i] = '}';
-                story = s.Substring(id_idx, comma_index_2 - id_idx) + new string(fill);
+                story = s.Substring(id_idx, last_comma_idx - id_idx) + new string(fill);
                 stories.Add(story);
                 return s.Length;
             }

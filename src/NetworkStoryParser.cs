@@ -29,7 +29,7 @@ namespace FeedBack
         /// <summary>
         /// Running page number used in backup file names, with at least three digits, as in 007.
         /// </summary>
-        int i;
+        int pageNumber;
 
         volatile bool done = false;
 
@@ -37,12 +37,12 @@ namespace FeedBack
 
         ConcurrentQueue<JsonArray> queue = new ConcurrentQueue<JsonArray>();
 
-        public NetworkStoryParser(FacebookClient fb, string initPath, DateTime threshold, int i)
+        public NetworkStoryParser(FacebookClient fb, string initPath, DateTime threshold, int pageNumber)
         {
             this.initPath = initPath;
             this.fb = fb;
             this.threshold = threshold;
-            this.i = i;
+            this.pageNumber = pageNumber;
         }
 
         void Download()
@@ -57,12 +57,12 @@ namespace FeedBack
                 // alone.
                 initPath = initPath.Substring(0, qdelim);
             }
-            int slash_idx = initPath.Substring(0).IndexOf("/");
+            int slash_idx = initPath.IndexOf("/");
             string basePath = initPath.Substring(0, slash_idx);
             
             string savePath = Path.Combine(Configuration.BackupFolder, "json", DateTime.Now.ToString("yyyyMMddHHmmss"));
             savePath.EnsureDirectory();
-            File.WriteAllText(Path.Combine(savePath, string.Format("{1}.{0:000}.json", i++, initPath.Replace("/", "_").RemoveIllegalPathCharacters())), target.ToString());
+            File.WriteAllText(Path.Combine(savePath, string.Format("{1}.{0:000}.json", pageNumber++, initPath.Replace("/", "_").RemoveIllegalPathCharacters())), target.ToString());
             for (; ; )
             {
                     queue.Enqueue(entries);
@@ -122,7 +122,7 @@ namespace FeedBack
                         }
                         break;
                     }
-                    File.WriteAllText(Path.Combine(savePath, string.Format("{1}.{0:000}.json", i++, initPath.Replace("/", "_").RemoveIllegalPathCharacters())), target.ToString());
+                    File.WriteAllText(Path.Combine(savePath, string.Format("{1}.{0:000}.json", pageNumber++, initPath.Replace("/", "_").RemoveIllegalPathCharacters())), target.ToString());
                     entries = target["data"] as JsonArray;
             }
         }
