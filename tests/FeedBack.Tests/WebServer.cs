@@ -55,11 +55,11 @@ namespace FeedBack.Tests
         }
 
         /// <summary>
-        /// Downloads end on pool threads: waits for the file, up to 30 seconds by default.
+        /// Downloads end on pool threads: waits for the file, up to 30 seconds.
         /// </summary>
-        public static bool WaitFor(string file, int tenths = 300)
+        public static bool WaitFor(string file)
         {
-            for (int i = 0; i < tenths && !System.IO.File.Exists(file); i++)
+            for (int i = 0; i < 300 && !System.IO.File.Exists(file); i++)
                 System.Threading.Thread.Sleep(100);
             return System.IO.File.Exists(file);
         }
